@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+using RALRIZA.BrimeNex.Priority.Common;
+using RALRIZA.BrimeNex.Priority.DAL;
+using RALRIZA.BrimeNex.Priority.Entities.Entities;
+using RALRIZA.BrimeNex.Priority.Entities.Enums;
+
+using RALRIZA.Common;
+using RALRIZA.Common.Logger;
+
+using PriorityCustomers = RALRIZA.BrimeNex.Priority.Entities.Enums.TableFields.Tables.PriorityCustomers;
+
+
+
+namespace RALRIZA.BrimeNex.Priority.BL
+{
+    public class PriorityDataProviderBL : AbstractDataProvider, ILogInstance
+    {
+        #region Variable
+
+        private SqlDataDal SqlDal
+        {
+            get
+            {
+                return _sqlDal as SqlDataDal;
+            }
+        }
+
+        private bool _hazTransaction = false;
+        private bool _isWrite;
+
+        #endregion
+
+        #region Constructor
+        public PriorityDataProviderBL(SqlBaseDal sqlDal, bool isWrite)
+            : base(sqlDal)
+        {
+            RALRIZA.Common.Logger.LogHelper.SetClassDerived(this);
+            _isWrite = isWrite;
+        }
+        
+        #endregion
+        #region  Methods
+
+        /// <summary>
+        /// Gets all customers.
+        /// </summary>
+        /// <returns>DataTable.</returns>
+        public DataTable GetAllCustomers()
+        {
+            var helpDf = SqlDal.GetAllCustomers();
+            return helpDf;
+        }
+
+
+
+
+        /// <summary>
+        /// Gets results of calculation report by subscriber id and monthBegin date.
+        /// </summary>
+        /// <param name="id">Id.</param>
+        /// <param name="monthBegin">Date.</param>
+        /// <returns>DataTable.</returns>
+        public DataTable GetReportCalcDataBySubscriber(Int32 id, DateTime monthBegin)
+        {
+            DateTime monthEnd;
+            monthEnd = monthBegin.AddDays(DateTime.DaysInMonth(monthBegin.Year,monthBegin.Month) - 1) ;
+            monthEnd = monthEnd.AddHours(23);
+            monthEnd = monthEnd.AddMinutes(59);
+            monthEnd = monthEnd.AddSeconds(59);
+
+            var helpDf = SqlDal.GetReportCalcDataBySubscriber(id, monthBegin,monthEnd);
+            return helpDf;
+            
+            
+        }
+
+
+        /// <summary>
+        /// Gets results of calculation report by subscriber id and monthBegin date and limited for today.
+        /// </summary>
+        /// <param name="id">Id.</param>
+        /// <param name="monthBegin">Date.</param>
+        /// <param name="currentDateTimeEnd">Date.</param>
+        /// <returns>DataTable.</returns>
+        public DataTable GetReportCalcDataBySubscriber(Int32 id, DateTime monthBegin, DateTime currentDateTimeEnd)
+        {
+            int days = currentDateTimeEnd.Day - 1;
+            if (0 == days)
+                days = 1;
+            DateTime monthEnd = new DateTime(currentDateTimeEnd.Year, currentDateTimeEnd.Month, days, 11, 30, 0);
+            
+            var helpDf = SqlDal.GetReportCalcDataBySubscriber(id, monthBegin, monthEnd);
+            return helpDf;
+
+
+        }
+
+        /// <summary>
+        /// Gets all priorities.
+        /// </summary>
+        /// <returns>Dictionary.</returns>
+        public Dictionary<int, AvailabilityElement> GetAllPriorities()
+        {
+            var helpResult = new Dictionary<int, AvailabilityElement>();
+            var helpChackList=EnumHelperT<AvailabilityTypeEnum>.Values;
+            var helpDf = SqlDal.GetAllPriorities();
+
+            foreach (DataRow helpDr in helpDf.Rows)
+            {
+                int id = StaticMethods.setValue<Int32>(helpDr, PriorityCustomers.Id.ToString(), 0);
+                int availabilityCode = StaticMethods.setValue<Int32>(helpDr, PriorityCustomers.AvailabilityCode.ToString(), 0);
+                int availabilityLevel = StaticMethods.setValue<Int32>(helpDr, PriorityCustomers.AvailabilityLevel.ToString(), 0);
+                bool wasSiteCheckedManually = StaticMethods.setValue<Boolean>(helpDr, PriorityCustomers.WasSiteCheckedManually.ToString(), false);
+                int priorityContractId = StaticMethods.setValue<Int32>(helpDr, PriorityCustomers.PriorityContractId.ToString(), 0);
+                DateTime lastChange = StaticMethods.setValue<DateTime>(helpDr, PriorityCustomers.LastChange.ToString(), DateTime.MinValue);
+
+                if (id > 0 && helpChackList.Contains(availabilityCode))
+                {
+                    var curentObj = new AvailabilityElement(id, EnumHelperT<AvailabilityTypeEnum>.GetEnum(availabilityCode), EnumHelperT<AvailabilityLevelTypesEnum>.GetEnum(availabilityLevel), wasSiteCheckedManually, priorityContractId, lastChange);
+                    helpResult[id] = curentObj;
+                }
+
+            }
+            return helpResult;
+        }
+
+        /// <summary>
+        /// Gets from histry customers.
+        /// </summary>
+        /// <param name="id">Id.</param>
+        /// <returns>AvailabilityType.</returns>
+        public HistoryElement GetFromHistory(int id)
+        {
+            var helpOut = new HistoryElement();
+            var helpDf = SqlDal.GetFromHistory(id);
+                if (0 < helpDf.Rows.Count)
+                {
+                    var helpDr = helpDf.Rows[0];
+                    Int32 helpAvailabilityCode;
+                    helpAvailabilityCode = StaticMethods.setValue<int>(helpDr, PriorityCustomers.AvailabilityCode.ToString(), 0);
+
+                    if (helpAvailabilityCode > 0 && EnumHelperT<AvailabilityTypeEnum>.Values.Contains(helpAvailabilityCode))
+                    {
+                        helpOut.AvailabilityCode = EnumHelperT<AvailabilityTypeEnum>.GetEnum(helpAvailabilityCode);
+                       
+                        helpOut.LastChange = StaticMethods.setValue<DateTime>(helpDr, PriorityCustomers.LastChange.ToString(), DateTime.MinValue);
+                    }
+                }
+            
+            return helpOut;
+        }
+
+        /// <summary>
+        /// Sets the customer priority.
+        /// </summary>
+        /// <param name="id">The id.</param>
+        /// <param name="newPriority">The new priority.</param>
+        /// <param name="priorityLevelNum">The priority level num.</param>
+        /// <param name="operationUser">The operation user.</param>
+        /// <param name="currentDateTime">The current date time.</param>
+        public void SetCustomerPriority(Int32 id, AvailabilityTypeEnum newPriority, AvailabilityLevelTypesEnum priorityLevelNum, int operationUser, DateTime currentDateTime)
+        {
+            if (_isWrite)
+            {
+                SqlDal.SetCustomerPriority(id, (int)newPriority, (int)priorityLevelNum, operationUser, currentDateTime, false);  
+            }
+        }
+
+        /// <summary>
+        /// Sets the customer priority history.
+        /// </summary>
+        /// <param name="id">The id.</param>
+        /// <param name="priorityNum">The new priority.</param>
+        /// <param name="priorityLevelNum">The priority level num.</param>
+        /// <param name="operationUser">The operation user.</param>
+        /// <param name="currentDateTime">The current date time.</param>
+        public void SetCustomerPriorityHistory(Int32 id, AvailabilityTypeEnum priorityNum, AvailabilityLevelTypesEnum priorityLevelNum, int operationUser, DateTime currentDateTime)
+        {
+            if (currentDateTime == DateTime.MinValue)
+            {
+                currentDateTime = new DateTime(1900, 1, 1);
+            }
+            if (_isWrite)
+            {
+                SqlDal.SetCustomerPriorityHistory(id, (int)priorityNum, (int)priorityLevelNum, operationUser, currentDateTime, false);
+            }
+        }
+        #endregion
+    }
+}
