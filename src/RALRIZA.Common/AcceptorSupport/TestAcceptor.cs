@@ -7,6 +7,7 @@ using System.Threading;
 
 using RALRIZA.BrimeNex.Priority.Common;
 using RALRIZA.Common.Logger;
+using Logging = RALRIZA.Common.Logger.Logging;
 
 namespace RALRIZA.AcceptorSupport
 {

@@ -1,0 +1,11 @@
+namespace RALRIZA.BrimeNex.Priority.Entities.Enums
+{
+    public enum ChangeCalcStatusEnum
+    {
+        NONE,
+        NEW,
+        CHANGED,
+        CONSTANT,
+        EMPTY,
+    }
+}

@@ -1,0 +1,8 @@
+namespace RALRIZA.BrimeNex.Priority.Entities.Enums
+{
+    public enum MethodEnum
+    {
+        Undefined,
+        CheckData,
+    }
+}

@@ -1,0 +1,7 @@
+namespace RALRIZA.Common.Logger
+{
+    public interface ILogInstance
+    {
+        LogHelper logHelper { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace RALRIZA.Common
+{
+    /// <summary>
+    /// Mail settings of a worker.
+    /// </summary>
+    public class MailParamters
+    {
+    }
+}
