@@ -54,14 +54,19 @@ namespace RALRIZA.BrimeNex.Priority.DAL
                 "INSERT INTO PriorityCustomers (" + cPriorityColumns + ") VALUES (" + cPriorityValues + ") " +
                 "ON CONFLICT (Id) DO UPDATE SET AvailabilityCode = @code, AvailabilityLevel = @level, " +
                 "WasSiteCheckedManually = @manually, PriorityContractId = @user, LastChange = @date",
-                ("id", id), ("code", priority), ("level", level), ("manually", wasSiteCheckedManually), ("user", operationUser), ("date", date));
+                PriorityParameters(id, priority, level, operationUser, date, wasSiteCheckedManually));
         }
 
         public void SetCustomerPriorityHistory(int id, int priority, int level, int operationUser, DateTime date, bool wasSiteCheckedManually)
         {
             ExecuteNonQuery(
                 "INSERT INTO PriorityCustomersHistory (" + cPriorityColumns + ") VALUES (" + cPriorityValues + ")",
-                ("id", id), ("code", priority), ("level", level), ("manually", wasSiteCheckedManually), ("user", operationUser), ("date", date));
+                PriorityParameters(id, priority, level, operationUser, date, wasSiteCheckedManually));
+        }
+
+        private static (string, object)[] PriorityParameters(int id, int priority, int level, int operationUser, DateTime date, bool wasSiteCheckedManually)
+        {
+            return new (string, object)[] { ("id", id), ("code", priority), ("level", level), ("manually", wasSiteCheckedManually), ("user", operationUser), ("date", date) };
         }
     }
 }
