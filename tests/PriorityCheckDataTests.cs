@@ -55,6 +55,17 @@ namespace RALRIZA.BrimeNex.Priority.Tests
         }
 
         [Fact]
+        public void FailedWrite_IsCountedAsErrorAndLogged()
+        {
+            TestSupport.ResetDatabase(cJobData + "DROP TABLE PriorityCustomersHistory;");
+
+            string log = TestSupport.RunCheck(checkClients: "C2");
+
+            Assert.Contains("Calc for Customer[2] failed:", log);
+            Assert.Contains("Customers Data Error.", log);
+        }
+
+        [Fact]
         public void ReadOnlyCheck_ComputesAndWritesNothing()
         {
             TestSupport.ResetDatabase(cJobData);
@@ -75,14 +86,17 @@ namespace RALRIZA.BrimeNex.Priority.Tests
                 Customer(4, cOld, 100, 30, 90, 90, 90) + Priority(4, NewCustomerAI, CurrentNewCustomerAI) +
                 Customer(5, "2026-05-01", 100, 30, 90, 90, 90) + Priority(5, NewCustomerAI, CurrentNewCustomerAI) +
                 Customer(6, cOld, 100) + Priority(6, WeekLetPeriod, Indeterminite) + Priority(6, BadCredit, CurrentQuota80, "PriorityCustomersHistory") +
-                Customer(7, cOld, 100) + Priority(7, WeekLetPeriod, Indeterminite) + Priority(7, BadCredit, CurrentQuota80, "PriorityCustomersHistory", "now() - interval '1 day'"));
+                Customer(7, cOld, 100) + Priority(7, WeekLetPeriod, CurrentQuota80) + Priority(7, BadCredit, CurrentQuota80, "PriorityCustomersHistory", "now() - interval '1 day'") +
+                Customer(8, cOld, 100) + "UPDATE Customers SET IsNewCustomer = 0 WHERE Id = 8;" + Priority(8, WeekLetPeriod, NotFoundPriority) + Priority(8, BadCredit, CurrentQuota80, "PriorityCustomersHistory"));
 
             TestSupport.RunCheck();
 
             Assert.Equal(new List<string> { "C1|Blocked|NotFoundPriority", "C2|Good|NotFoundPriority", "C3|NewCustomerAI|CurrentNewCustomerAI",
-                "C4|InsufficientGoodCredit|CurrentQuota80", "C5|NewCustomerAI|Indeterminite", "C6|BadCredit|GetPrevValue", "C7|WeekLetPeriod|Indeterminite" },
+                "C4|InsufficientGoodCredit|CurrentQuota80", "C5|NewCustomerAI|CurrentNewCustomerAI", "C6|BadCredit|GetPrevValue", "C7|WeekLetPeriod|CurrentQuota80",
+                "C8|Good|NotFoundPriority" },
                 TestSupport.Priorities());
-            Assert.Empty(TestSupport.Query("SELECT Id FROM PriorityCustomersHistory WHERE Id = 2"));
+            Assert.Equal(new List<string> { "6|6", "7|6", "8|6", "1|10", "3|1", "4|2", "6|8", "8|8" },
+                TestSupport.Query("SELECT Id, AvailabilityCode FROM PriorityCustomersHistory ORDER BY HistoryId"));
         }
 
         [Fact]
@@ -90,12 +104,14 @@ namespace RALRIZA.BrimeNex.Priority.Tests
         {
             TestSupport.ResetDatabase(
                 Customer(1, cOld, 0, 10) + Customer(2, cOld, 100, 150) + Customer(3, cOld, 100, 50, 130) + Customer(4, cOld, 100, 50, 90, 130) +
-                Customer(5, cOld, 100, 50, 90, 90, 130) + Customer(6, cOld, 100, 50, 110, 110, 90) + Customer(7, cOld, 100, 61, 90, 90, 90));
+                Customer(5, cOld, 100, 50, 90, 90, 130) + Customer(6, cOld, 100, 50, 110, 110, 90) + Customer(7, cOld, 100, 61, 90, 90, 90) +
+                Customer(8, cOld, 100) + "INSERT INTO Calls (CustomerId, CallDate, TimeToDebit) VALUES (8, '2026-06-15 15:00', 150);");
 
             TestSupport.RunCheck();
 
             Assert.Equal(new List<string> { "C1|WeekLet|QuotaZero", "C2|GeneralQuotaExhausted|CurrentQuota100", "C3|GeneralQuotaExhausted|N1_Quota120",
-                "C4|WeekLet|N2_Quota120", "C5|InsufficientGoodCredit|N3_Quota120", "C6|WeekLet|N3_WeekLet", "C7|GeneralQuotaExhausted|CurrentQuota120" },
+                "C4|WeekLet|N2_Quota120", "C5|InsufficientGoodCredit|N3_Quota120", "C6|WeekLet|N3_WeekLet", "C7|GeneralQuotaExhausted|CurrentQuota120",
+                "C8|GeneralQuotaExhausted|CurrentQuota100" },
                 TestSupport.Priorities());
         }
 
@@ -109,8 +125,9 @@ namespace RALRIZA.BrimeNex.Priority.Tests
             string log = TestSupport.RunCheck();
 
             Assert.Equal(new List<string> { "C1|InsufficientGoodCredit|CurrentQuota80", "C2|InsufficientGoodCredit|N2_Quota80", "C3|BadCredit|N3_Quota80",
-                "C4|BadCredit|N3_Quota80_100", "C5|NewCustomerAI|N1_NoCalls", "C6|BadCredit|Indeterminite" },
+                "C4|BadCredit|N3_Quota80_100", "C5|NewCustomerAI|N1_NoCalls", "C6|BadCredit|N3_Quota80" },
                 TestSupport.Priorities());
+            Assert.Empty(TestSupport.Query("SELECT Id FROM PriorityCustomersHistory WHERE Id = 6"));
             Assert.Contains("Calls EMPTY Data for Customer[6][C6]", log);
         }
     }

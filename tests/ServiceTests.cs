@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
+using RALRIZA.AcceptorSupport;
 using RALRIZA.Common;
 using Xunit;
 
@@ -90,6 +91,22 @@ namespace RALRIZA.BrimeNex.Priority.Tests
             Assert.EndsWith("<br/>!help<br/>!test<br/><br/>!naroutes<br/>!naroutesfile<br/>!clearroutes</body></html>", help);
             string empty = Ask("");
             Assert.Equal(help.Substring(help.IndexOf("\n\n")), empty.Substring(empty.IndexOf("\n\n")));
+        }
+
+        [Fact]
+        public void TestPort_AlreadyInUse_LogsAndStopsTrying()
+        {
+            int before = _service.Output.ToString().Length;
+            var acceptor = new ServiceAcceptor("0.0.0.0", _service.Port, 10000, AppContext.BaseDirectory);
+            acceptor.Start(null);
+            Thread.Sleep(500);
+            string log = _service.Output.ToString().Substring(before);
+            Thread.Sleep(500);
+            string later = _service.Output.ToString().Substring(before);
+            acceptor.Stop();
+
+            Assert.Contains("Port Already used Exception", log);
+            Assert.Equal(log, later);
         }
     }
 }

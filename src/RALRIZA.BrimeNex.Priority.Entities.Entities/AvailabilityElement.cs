@@ -12,6 +12,7 @@ namespace RALRIZA.BrimeNex.Priority.Entities.Entities
         public int CustomerID { get; private set; }
         public AvailabilityTypeEnum AvailabilityCode { get; private set; }
         public AvailabilityLevelTypesEnum LevelCheckResult { get; private set; }
+        public bool WasSiteCheckedManually { get; private set; }
         public int UpdatorID { get; private set; }
         public DateTime LastUpdate { get; private set; }
 
@@ -20,6 +21,7 @@ namespace RALRIZA.BrimeNex.Priority.Entities.Entities
             CustomerID = customerId;
             AvailabilityCode = code;
             LevelCheckResult = level;
+            WasSiteCheckedManually = wasSiteCheckedManually;
             UpdatorID = updatorId;
             LastUpdate = lastUpdate;
         }

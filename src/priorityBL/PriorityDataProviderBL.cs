@@ -90,7 +90,7 @@ namespace RALRIZA.BrimeNex.Priority.BL
             int days = currentDateTimeEnd.Day - 1;
             if (0 == days)
                 days = 1;
-            DateTime monthEnd = new DateTime(currentDateTimeEnd.Year, currentDateTimeEnd.Month, days, 11, 30, 0);
+            DateTime monthEnd = new DateTime(currentDateTimeEnd.Year, currentDateTimeEnd.Month, days, 23, 59, 59);
             
             var helpDf = SqlDal.GetReportCalcDataBySubscriber(id, monthBegin, monthEnd);
             return helpDf;

@@ -5,6 +5,7 @@ using System.Threading;
 
 using RALRIZA.Common;
 using RALRIZA.Common.Logger;
+using RALRIZA.Common.Logger.Logging;
 
 namespace RALRIZA.AcceptorSupport
 {
@@ -167,10 +168,11 @@ namespace RALRIZA.AcceptorSupport
                     if (this.IsStoped())
                         bresult = false;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    if (this.IsStoped())
-                        bresult = false;
+                    if (!this.IsStoped())
+                        logHelper.PrintLine("ProcessNormal", LogStatus.LOGERROR, ex.Message);
+                    bresult = false;
                 }
                 #endregion
 

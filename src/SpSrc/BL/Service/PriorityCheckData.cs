@@ -53,6 +53,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                 catch (Exception exception)
                 {
                     string str = exception.Message;
+                    throw;
                 }
                 return object2;
             }
@@ -205,6 +206,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                     calcLevel = currentPriority.LevelCheckResult;
                     chStatus = ChangeCalcStatusEnum.NEW;
                 }
+                AvailabilityTypeEnum prevAvailability = currentPriority.AvailabilityCode;
 
                 //Check Week Let
                 if (currentPriority.AvailabilityCode == AvailabilityTypeEnum.WeekLetPeriod)
@@ -226,6 +228,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                     else
                     {
                         calcAvailability = currentPriority.AvailabilityCode;
+                        calcLevel = currentPriority.LevelCheckResult;
                         hasSpecialPriority = true;
                         res = true;
                     }
@@ -276,6 +279,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                             else
                             {
                                 calcAvailability = currentPriority.AvailabilityCode;
+                                calcLevel = currentPriority.LevelCheckResult;
                                 res = true;
                                 break;
                             }
@@ -292,6 +296,8 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                         {
                             logHelper.PrintLine(vFunc, LogStatus.LOGWARNING, string.Format("Calls EMPTY Data for Customer[{0}][{1}]. State not changed.", custId, subscrid));
                             calcAvailability = currentPriority.AvailabilityCode;
+                            if (calcLevel == AvailabilityLevelTypesEnum.Indeterminite)
+                                calcLevel = currentPriority.LevelCheckResult;
                             if (chStatus != ChangeCalcStatusEnum.NEW)
                                 chStatus = ChangeCalcStatusEnum.EMPTY;
                             break;
@@ -439,7 +445,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
 
 
                 //Compare
-                if (currentPriority.AvailabilityCode != calcAvailability || currentPriority.LevelCheckResult != calcLevel)
+                if (prevAvailability != calcAvailability || currentPriority.LevelCheckResult != calcLevel)
                 {
                     chStatus = ChangeCalcStatusEnum.CHANGED;
                 }
@@ -453,11 +459,11 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                     if (chStatus != ChangeCalcStatusEnum.NEW)
                     {
                         chStatus1 = ChangeCalcStatusEnum.CHANGED;
-                        this._dataProvider.SetCustomerPriorityHistory(currentPriority.CustomerID, currentPriority.AvailabilityCode, currentPriority.LevelCheckResult, currentPriority.UpdatorID, currentPriority.LastUpdate);
+                        this._dataProvider.SetCustomerPriorityHistory(currentPriority.CustomerID, prevAvailability, currentPriority.LevelCheckResult, currentPriority.UpdatorID, currentPriority.LastUpdate);
                     }
 
 
-                    logHelper.PrintLine(vFunc, LogStatus.LOGSYSTEM, string.Format("Availability Change for Customer[{0}][{1}] => Prev=[{2}]; New=[{3}]; Status[{4}]; Level[{5}]. End.", custId, subscrid, currentPriority.AvailabilityCode, calcAvailability, chStatus, calcLevel));
+                    logHelper.PrintLine(vFunc, LogStatus.LOGSYSTEM, string.Format("Availability Change for Customer[{0}][{1}] => Prev=[{2}]; New=[{3}]; Status[{4}]; Level[{5}]. End.", custId, subscrid, prevAvailability, calcAvailability, chStatus, calcLevel));
                 }
                 else
                 {
@@ -475,6 +481,8 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
             catch (Exception ex)
             {
                 string errStr = ex.Message;
+                res = false;
+                logHelper.PrintLine(vFunc, LogStatus.LogException, string.Format("Calc for Customer[{0}] failed: {1}", custId, errStr));
             }
 
             return res;
