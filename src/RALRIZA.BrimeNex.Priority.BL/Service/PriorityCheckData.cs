@@ -39,23 +39,15 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
 
             public static RepObject LoadFromTable(DataTable table)
             {
-                RepObject object2 = new RepObject();
-                try
+                RepObject repObject = new RepObject();
+                if (table.Rows.Count > 0)
                 {
-                    if (table.Rows.Count > 0)
-                    {
-                        DataRow row = table.Rows[0];
-                        object2.QuotaMinuts = StaticMethods.setValue<int>(row, TableFields.Tables.SP_CopyRptCallsCalculate.QuotaMinuts.ToString(), 0);
-                        object2.TotalTimeToDebit = StaticMethods.setValue<decimal>(row, TableFields.Tables.SP_CopyRptCallsCalculate.TotalTimeToDebit.ToString(), 0M);
-                        object2.TotalCalls = StaticMethods.setValue<int>(row, TableFields.Tables.SP_CopyRptCallsCalculate.TotalCalls.ToString(), 0);
-                    }
+                    DataRow row = table.Rows[0];
+                    repObject.QuotaMinuts = StaticMethods.setValue<int>(row, TableFields.Tables.SP_CopyRptCallsCalculate.QuotaMinuts.ToString(), 0);
+                    repObject.TotalTimeToDebit = StaticMethods.setValue<decimal>(row, TableFields.Tables.SP_CopyRptCallsCalculate.TotalTimeToDebit.ToString(), 0M);
+                    repObject.TotalCalls = StaticMethods.setValue<int>(row, TableFields.Tables.SP_CopyRptCallsCalculate.TotalCalls.ToString(), 0);
                 }
-                catch (Exception exception)
-                {
-                    string str = exception.Message;
-                    throw;
-                }
-                return object2;
+                return repObject;
             }
         }
 
@@ -91,8 +83,8 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
 
         protected override bool Prologue(object param)
         {
-            bool vLogExistDB = SingletonT<AppConfiguration>.Instance.GetAppConfig("IsDbReadOnly").ToLower() == Boolean.TrueString.ToLower();
-            this._dataProvider = AbstractDataProvider.GetDataProvider((!vLogExistDB));
+            bool isDbReadOnly = SingletonT<AppConfiguration>.Instance.GetAppConfig("IsDbReadOnly").ToLower() == Boolean.TrueString.ToLower();
+            this._dataProvider = AbstractDataProvider.GetDataProvider(!isDbReadOnly);
             return base.Prologue(param);
         }
 
@@ -142,8 +134,8 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                     ChangeCalcStatusEnum chStatus = ChangeCalcStatusEnum.NONE;
                     if (custId > 0)
                     {
-                        bool hasChanged = this.CalcPriorityBySubscriber(custId, row, out chStatus);
-                        if (true == hasChanged)
+                        bool isCalculated = this.CalcPriorityBySubscriber(custId, row, out chStatus);
+                        if (true == isCalculated)
                         {
                             customerSuccess++;
                             if (chStatus == ChangeCalcStatusEnum.CHANGED)
@@ -175,10 +167,10 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
         }
 
 
-        private bool CalcPriorityBySubscriber(int custId, DataRow row, out ChangeCalcStatusEnum chStatus1)
+        private bool CalcPriorityBySubscriber(int custId, DataRow row, out ChangeCalcStatusEnum resultStatus)
         {
             string vFunc = MethodBase.GetCurrentMethod().Name;
-            chStatus1 = ChangeCalcStatusEnum.NONE;
+            resultStatus = ChangeCalcStatusEnum.NONE;
             bool res = false;
 
             bool hasSpecialPriority = false;
@@ -187,7 +179,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
 
             try
             {
-                int creditStatusId = StaticMethods.setValue<int>(row, TableFields.Tables.Customers.IsNewCustomer.ToString(), 1);
+                int isNewCustomer = StaticMethods.setValue<int>(row, TableFields.Tables.Customers.IsNewCustomer.ToString(), 1);
                 string subscrid = StaticMethods.setValue<string>(row, TableFields.Tables.Customers.subscrid.ToString(), "");
                 DateTime lastUpdated = StaticMethods.setValue<DateTime>(row, TableFields.Tables.Customers.lastupdated.ToString(), DateTime.MinValue);
 
@@ -201,7 +193,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                     currentPriority = this._currentPriorities[custId];
                 else
                 {
-                    currentPriority = new AvailabilityElement(custId, (creditStatusId == 1) ? AvailabilityTypeEnum.UnKnown : AvailabilityTypeEnum.Good, AvailabilityLevelTypesEnum.NotFoundPriority, false, 0, DateTime.MinValue);
+                    currentPriority = new AvailabilityElement(custId, (isNewCustomer == 1) ? AvailabilityTypeEnum.UnKnown : AvailabilityTypeEnum.Good, AvailabilityLevelTypesEnum.NotFoundPriority, false, 0, DateTime.MinValue);
                     calcAvailability = currentPriority.AvailabilityCode;
                     calcLevel = currentPriority.LevelCheckResult;
                     chStatus = ChangeCalcStatusEnum.NEW;
@@ -212,14 +204,13 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                 if (currentPriority.AvailabilityCode == AvailabilityTypeEnum.WeekLetPeriod)
                 {
                     HistoryElement history = this._dataProvider.GetFromHistory(custId);
-                    DateTime dtN = DateTime.Now;
-                    DateTime toCheckDate = dtN.ToLocalTime();
+                    DateTime toCheckDate = DateTime.Now.ToLocalTime();
                     if (history.LastChange.AddDays(TWO_WEEKS) < toCheckDate)
                     {
                         if (history.AvailabilityCode != AvailabilityTypeEnum.Undefined)
-                            currentPriority.SetPriorityCode((creditStatusId == 1) ? history.AvailabilityCode : AvailabilityTypeEnum.Good);
+                            currentPriority.SetPriorityCode((isNewCustomer == 1) ? history.AvailabilityCode : AvailabilityTypeEnum.Good);
                         else
-                            currentPriority.SetPriorityCode((creditStatusId == 1) ? AvailabilityTypeEnum.UnKnown : AvailabilityTypeEnum.Good);
+                            currentPriority.SetPriorityCode((isNewCustomer == 1) ? AvailabilityTypeEnum.UnKnown : AvailabilityTypeEnum.Good);
 
                         calcLevel = AvailabilityLevelTypesEnum.GetPrevValue;
                         calcAvailability = currentPriority.AvailabilityCode;
@@ -290,8 +281,8 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                         DateTime calculateFromDate = this._currentDateTime.AddDays(-1 * (this._currentDateTime.Day - 1));
                         calculateFromDate = calculateFromDate.AddHours(-1 * this._currentDateTime.Hour);
                         calculateFromDate = calculateFromDate.AddMinutes(-1 * this._currentDateTime.Minute);
-                        DateTime calculateToDate = calculateFromDate.AddSeconds(-1 * this._currentDateTime.Second);
-                        DataTable tbl1 = this._dataProvider.GetReportCalcDataBySubscriber(custId, calculateToDate, this._currentDateTime);
+                        DateTime monthBegin = calculateFromDate.AddSeconds(-1 * this._currentDateTime.Second);
+                        DataTable tbl1 = this._dataProvider.GetReportCalcDataBySubscriber(custId, monthBegin, this._currentDateTime);
                         if (tbl1.Rows.Count == 0)
                         {
                             logHelper.PrintLine(vFunc, LogStatus.LOGWARNING, string.Format("Calls EMPTY Data for Customer[{0}][{1}]. State not changed.", custId, subscrid));
@@ -328,9 +319,9 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
 
                         //Check DIFF TotalTimeToDebit30DaysBack > 120% of quota
                         //Get subscriber calls
-                        DataTable tbl2 = this._dataProvider.GetReportCalcDataBySubscriber(custId, calculateToDate.AddMonths(-1));
-                        DataTable tbl3 = this._dataProvider.GetReportCalcDataBySubscriber(custId, calculateToDate.AddMonths(-2));
-                        DataTable tbl4 = this._dataProvider.GetReportCalcDataBySubscriber(custId, calculateToDate.AddMonths(-3));
+                        DataTable tbl2 = this._dataProvider.GetReportCalcDataBySubscriber(custId, monthBegin.AddMonths(-1));
+                        DataTable tbl3 = this._dataProvider.GetReportCalcDataBySubscriber(custId, monthBegin.AddMonths(-2));
+                        DataTable tbl4 = this._dataProvider.GetReportCalcDataBySubscriber(custId, monthBegin.AddMonths(-3));
                         RepObject[] recsPrevMonths = new RepObject[3];
                         recsPrevMonths[(int)NPrevMonths.PrevFirst] = RepObject.LoadFromTable(tbl2);
                         recsPrevMonths[(int)NPrevMonths.PrevSecond] = RepObject.LoadFromTable(tbl3);
@@ -377,10 +368,10 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                         //Calc for remain days in the month
                         int dayToCalc = this._currentDateTime.Day - 1;
                         if (0 == dayToCalc) dayToCalc = 1;
-                        int remDaysInMonth = DateTime.DaysInMonth(this._currentDateTime.Year, this._currentDateTime.Month);
+                        int daysInMonth = DateTime.DaysInMonth(this._currentDateTime.Year, this._currentDateTime.Month);
 
                         //Check if TotalTimeToDebit.Current is > Quota 120% recalculated for the whole month
-                        if ((recPrevMonth0.TotalTimeToDebit / dayToCalc) * remDaysInMonth > (decimal)(recPrevMonth0.QuotaMinuts * 1.2))
+                        if ((recPrevMonth0.TotalTimeToDebit / dayToCalc) * daysInMonth > (decimal)(recPrevMonth0.QuotaMinuts * 1.2))
                         {
                             calcAvailability = AvailabilityTypeEnum.GeneralQuotaExhausted;
                             calcLevel = AvailabilityLevelTypesEnum.CurrentQuota120;
@@ -390,7 +381,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
 
 
                         //Check if TotalTimeToDebit.Current is < Quota 80% recalculated for the whole month
-                        if ((recPrevMonth0.TotalTimeToDebit / dayToCalc) * remDaysInMonth < (decimal)(recPrevMonth0.QuotaMinuts * 0.8))
+                        if ((recPrevMonth0.TotalTimeToDebit / dayToCalc) * daysInMonth < (decimal)(recPrevMonth0.QuotaMinuts * 0.8))
                         {
                             calcAvailability = AvailabilityTypeEnum.InsufficientGoodCredit;
                             calcLevel = AvailabilityLevelTypesEnum.CurrentQuota80;
@@ -452,13 +443,13 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
 
                 if (chStatus == ChangeCalcStatusEnum.CHANGED || chStatus == ChangeCalcStatusEnum.NEW)
                 {
-                    chStatus1 = chStatus;
+                    resultStatus = chStatus;
                     this._dataProvider.SetCustomerPriority(custId, calcAvailability, calcLevel, this._operationUser, this._currentDateTime);
 
                     //Write To History if not New
                     if (chStatus != ChangeCalcStatusEnum.NEW)
                     {
-                        chStatus1 = ChangeCalcStatusEnum.CHANGED;
+                        resultStatus = ChangeCalcStatusEnum.CHANGED;
                         this._dataProvider.SetCustomerPriorityHistory(currentPriority.CustomerID, prevAvailability, currentPriority.LevelCheckResult, currentPriority.UpdatorID, currentPriority.LastUpdate);
                     }
 
@@ -480,9 +471,8 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
             }
             catch (Exception ex)
             {
-                string errStr = ex.Message;
                 res = false;
-                logHelper.PrintLine(vFunc, LogStatus.LogException, string.Format("Calc for Customer[{0}] failed: {1}", custId, errStr));
+                logHelper.PrintLine(vFunc, LogStatus.LogException, string.Format("Calc for Customer[{0}] failed: {1}", custId, ex.Message));
             }
 
             return res;
