@@ -28,7 +28,7 @@ namespace RALRIZA.BrimeNex.Priority.BL
             }
         }
 
-        private bool _hazTransaction = false;
+        private bool _hasTransaction = false;
         private bool _isWrite;
 
         #endregion
@@ -37,7 +37,7 @@ namespace RALRIZA.BrimeNex.Priority.BL
         public PriorityDataProviderBL(SqlBaseDal sqlDal, bool isWrite)
             : base(sqlDal)
         {
-            RALRIZA.Common.Logger.LogHelper.SetClassDerived(this);
+            LogHelper.SetClassDerived(this);
             _isWrite = isWrite;
         }
         
@@ -50,8 +50,7 @@ namespace RALRIZA.BrimeNex.Priority.BL
         /// <returns>DataTable.</returns>
         public DataTable GetAllCustomers()
         {
-            var helpDf = SqlDal.GetAllCustomers();
-            return helpDf;
+            return SqlDal.GetAllCustomers();
         }
 
 
@@ -71,8 +70,7 @@ namespace RALRIZA.BrimeNex.Priority.BL
             monthEnd = monthEnd.AddMinutes(59);
             monthEnd = monthEnd.AddSeconds(59);
 
-            var helpDf = SqlDal.GetReportCalcDataBySubscriber(id, monthBegin,monthEnd);
-            return helpDf;
+            return SqlDal.GetReportCalcDataBySubscriber(id, monthBegin,monthEnd);
             
             
         }
@@ -92,8 +90,7 @@ namespace RALRIZA.BrimeNex.Priority.BL
                 days = 1;
             DateTime monthEnd = new DateTime(currentDateTimeEnd.Year, currentDateTimeEnd.Month, days, 23, 59, 59);
             
-            var helpDf = SqlDal.GetReportCalcDataBySubscriber(id, monthBegin, monthEnd);
-            return helpDf;
+            return SqlDal.GetReportCalcDataBySubscriber(id, monthBegin, monthEnd);
 
 
         }
@@ -104,27 +101,26 @@ namespace RALRIZA.BrimeNex.Priority.BL
         /// <returns>Dictionary.</returns>
         public Dictionary<int, AvailabilityElement> GetAllPriorities()
         {
-            var helpResult = new Dictionary<int, AvailabilityElement>();
-            var helpChackList=EnumHelperT<AvailabilityTypeEnum>.Values;
-            var helpDf = SqlDal.GetAllPriorities();
+            var priorities = new Dictionary<int, AvailabilityElement>();
+            var availabilityCodes=EnumHelperT<AvailabilityTypeEnum>.Values;
+            var table = SqlDal.GetAllPriorities();
 
-            foreach (DataRow helpDr in helpDf.Rows)
+            foreach (DataRow row in table.Rows)
             {
-                int id = StaticMethods.setValue<Int32>(helpDr, PriorityCustomers.Id.ToString(), 0);
-                int availabilityCode = StaticMethods.setValue<Int32>(helpDr, PriorityCustomers.AvailabilityCode.ToString(), 0);
-                int availabilityLevel = StaticMethods.setValue<Int32>(helpDr, PriorityCustomers.AvailabilityLevel.ToString(), 0);
-                bool wasSiteCheckedManually = StaticMethods.setValue<Boolean>(helpDr, PriorityCustomers.WasSiteCheckedManually.ToString(), false);
-                int priorityContractId = StaticMethods.setValue<Int32>(helpDr, PriorityCustomers.PriorityContractId.ToString(), 0);
-                DateTime lastChange = StaticMethods.setValue<DateTime>(helpDr, PriorityCustomers.LastChange.ToString(), DateTime.MinValue);
+                int id = StaticMethods.setValue<Int32>(row, PriorityCustomers.Id.ToString(), 0);
+                int availabilityCode = StaticMethods.setValue<Int32>(row, PriorityCustomers.AvailabilityCode.ToString(), 0);
+                int availabilityLevel = StaticMethods.setValue<Int32>(row, PriorityCustomers.AvailabilityLevel.ToString(), 0);
+                bool wasSiteCheckedManually = StaticMethods.setValue<Boolean>(row, PriorityCustomers.WasSiteCheckedManually.ToString(), false);
+                int priorityContractId = StaticMethods.setValue<Int32>(row, PriorityCustomers.PriorityContractId.ToString(), 0);
+                DateTime lastChange = StaticMethods.setValue<DateTime>(row, PriorityCustomers.LastChange.ToString(), DateTime.MinValue);
 
-                if (id > 0 && helpChackList.Contains(availabilityCode))
+                if (id > 0 && availabilityCodes.Contains(availabilityCode))
                 {
-                    var curentObj = new AvailabilityElement(id, EnumHelperT<AvailabilityTypeEnum>.GetEnum(availabilityCode), EnumHelperT<AvailabilityLevelTypesEnum>.GetEnum(availabilityLevel), wasSiteCheckedManually, priorityContractId, lastChange);
-                    helpResult[id] = curentObj;
+                    priorities[id] = new AvailabilityElement(id, EnumHelperT<AvailabilityTypeEnum>.GetEnum(availabilityCode), EnumHelperT<AvailabilityLevelTypesEnum>.GetEnum(availabilityLevel), wasSiteCheckedManually, priorityContractId, lastChange);
                 }
 
             }
-            return helpResult;
+            return priorities;
         }
 
         /// <summary>
@@ -134,23 +130,22 @@ namespace RALRIZA.BrimeNex.Priority.BL
         /// <returns>AvailabilityType.</returns>
         public HistoryElement GetFromHistory(int id)
         {
-            var helpOut = new HistoryElement();
-            var helpDf = SqlDal.GetFromHistory(id);
-                if (0 < helpDf.Rows.Count)
+            var history = new HistoryElement();
+            var table = SqlDal.GetFromHistory(id);
+                if (0 < table.Rows.Count)
                 {
-                    var helpDr = helpDf.Rows[0];
-                    Int32 helpAvailabilityCode;
-                    helpAvailabilityCode = StaticMethods.setValue<int>(helpDr, PriorityCustomers.AvailabilityCode.ToString(), 0);
+                    var row = table.Rows[0];
+                    Int32 availabilityCode = StaticMethods.setValue<int>(row, PriorityCustomers.AvailabilityCode.ToString(), 0);
 
-                    if (helpAvailabilityCode > 0 && EnumHelperT<AvailabilityTypeEnum>.Values.Contains(helpAvailabilityCode))
+                    if (availabilityCode > 0 && EnumHelperT<AvailabilityTypeEnum>.Values.Contains(availabilityCode))
                     {
-                        helpOut.AvailabilityCode = EnumHelperT<AvailabilityTypeEnum>.GetEnum(helpAvailabilityCode);
+                        history.AvailabilityCode = EnumHelperT<AvailabilityTypeEnum>.GetEnum(availabilityCode);
                        
-                        helpOut.LastChange = StaticMethods.setValue<DateTime>(helpDr, PriorityCustomers.LastChange.ToString(), DateTime.MinValue);
+                        history.LastChange = StaticMethods.setValue<DateTime>(row, PriorityCustomers.LastChange.ToString(), DateTime.MinValue);
                     }
                 }
             
-            return helpOut;
+            return history;
         }
 
         /// <summary>
