@@ -50,30 +50,30 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
         {
             string cn = MethodBase.GetCurrentMethod().Name;
             var config = (SvcConfig)(svc_config);
-            LogStatus helpLs;
-            string helpMsg;
+            LogStatus logStatus;
+            string message;
             if (0 != config.TestPort)
             {
-                _testAcceptor = new RALRIZA.AcceptorSupport.ServiceAcceptor("0.0.0.0", config.TestPort, 10000, config.AppPath);
+                _testAcceptor = new ServiceAcceptor("0.0.0.0", config.TestPort, 10000, config.AppPath);
             }
             for (int i = 0; i < config.Services.Length; i++)
             {
-                helpLs = LogStatus.LOG_STATUS_PROCESSING;
-                helpMsg = "add task for " + config.Services[i]+" operation";
-                var helpType = MethodEnum.Undefined;
+                logStatus = LogStatus.LOG_STATUS_PROCESSING;
+                message = "add task for " + config.Services[i]+" operation";
+                var method = MethodEnum.Undefined;
                 
                 if (config.Services[i] == MethodEnum.CheckData.ToString())
                 {
-                    helpType = MethodEnum.CheckData;
-                    _tasks.Add(new PriorityCheckData(helpType.ToString(), helpType, config));
+                    method = MethodEnum.CheckData;
+                    _tasks.Add(new PriorityCheckData(method.ToString(), method, config));
                 }
-                if (helpType==MethodEnum.Undefined)
+                if (method==MethodEnum.Undefined)
                 {
-                    helpMsg = "not supported task for " + config.Services[i] + " operation";
-                    helpLs=LogStatus.LOG_STATUS_PROGRAMERROR;
+                    message = "not supported task for " + config.Services[i] + " operation";
+                    logStatus=LogStatus.LOG_STATUS_PROGRAMERROR;
                 }
                 
-                logHelper.PrintLine(cn, helpLs, helpMsg);
+                logHelper.PrintLine(cn, logStatus, message);
             }
             logHelper.PrintLine("Init", LogStatus.LOG_STATUS_PROCESSING, "Defined  " + _tasks.Count + " tasks");
 

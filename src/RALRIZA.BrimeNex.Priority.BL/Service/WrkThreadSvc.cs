@@ -37,7 +37,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
         /// </summary>
         private class DT_Pair
         {
-            public TimeSpan Times;
+            public TimeSpan Time;
             public DateTime Date;
         }
 
@@ -62,7 +62,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                     for (int i = 0; i < times.Length; ++i)
                     {
                         _readPairs[i] = new DT_Pair();
-                        _readPairs[i].Times = times[i];
+                        _readPairs[i].Time = times[i];
                     }
                 }
             }
@@ -91,7 +91,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                 DT_Pair[] pairs = null;
                 try
                 {
-                    pairs = _readPairs.Where(p => p.Times.Hours == h && p.Times.Minutes == m).Distinct().ToArray();
+                    pairs = _readPairs.Where(p => p.Time.Hours == h && p.Time.Minutes == m).Distinct().ToArray();
                     if (pairs.Length > 0)
                     {
                         if (pairs[0].Date != dtn.Date)
@@ -110,7 +110,6 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
 
         protected override bool Prologue(object param)
         {
-            bool result = _readInterval > 0;
             _dtCheckNextCheck = DateTime.Now;
 
             return (_readInterval > 0 || _readPairs?.Length > 0);
@@ -120,20 +119,12 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
         protected override bool Process(object param)
         {
             #region Get process name
-            string processName = System.Reflection.MethodBase.GetCurrentMethod().Name;
+            string processName = MethodBase.GetCurrentMethod().Name;
             #endregion
 
             bool result = true;
-            DateTime dtn = DateTime.Now;
-
-            bool isDataCheck = false;
 
             if (IsStateCheck())
-            {
-                isDataCheck = true;
-            }
-
-            if (isDataCheck)
             {
                 #region processing data source main procedure (no mail source)
                 string statusInformation = string.Empty;
@@ -146,7 +137,7 @@ namespace RALRIZA.BrimeNex.Priority.BL.Service
                     {
                         SingletonT<AppConfiguration>.Instance.RefreshConfig();
                     }
-                    catch (Exception exc) { }
+                    catch { }
 
                     isStatisticDone = DataCheckProcedure(_instanceName, ref statusInformation);
                 }
