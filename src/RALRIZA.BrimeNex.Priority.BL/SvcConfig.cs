@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 
 using RALRIZA.Common;
-using RALRIZA.BrimeNex.Priority.BL;
 
 namespace RALRIZA.BrimeNex.Priority.BL
 {
@@ -56,14 +55,14 @@ namespace RALRIZA.BrimeNex.Priority.BL
                 try
                 {
                     Dictionary<string, string> res = AppHostSupport.ParsePairs(pair[i], '|');
-                    string str = string.Empty;
+                    string operation = string.Empty;
                     int interval = -1;
                     TimeSpan time = TimeSpan.Zero;
                     string debug = string.Empty;
                     string connectString = string.Empty;
 
                     if (res.ContainsKey("operation"))
-                        str = res["operation"];
+                        operation = res["operation"];
                     if (res.ContainsKey("connection"))
                         connectString = res["connection"];
                     if (res.ContainsKey("debug"))
@@ -81,10 +80,10 @@ namespace RALRIZA.BrimeNex.Priority.BL
                     if (res.ContainsKey("time"))
                     {
                         string str_time = res["time"];
-                        string[] ttt = str_time.Split(new char[] { ',', '|' });
+                        string[] timeParts = str_time.Split(new char[] { ',', '|' });
                         List<TimeSpan> spans = new List<TimeSpan>();
 
-                        foreach (string tsn in ttt)
+                        foreach (string tsn in timeParts)
                         {
                             if (TimeSpan.TryParse(tsn, out time))
                             {
@@ -97,9 +96,9 @@ namespace RALRIZA.BrimeNex.Priority.BL
                     }
 
                     if (interval >= 0)
-                        _pairDataSource[str] = new dsElement(str, interval, debug, connectString);
+                        _pairDataSource[operation] = new dsElement(operation, interval, debug, connectString);
                     else if (null != times)
-                        _pairDataSource[str] = new dsElement(str, times, debug, connectString);
+                        _pairDataSource[operation] = new dsElement(operation, times, debug, connectString);
                     else
                         continue;
                 }
@@ -143,13 +142,13 @@ namespace RALRIZA.BrimeNex.Priority.BL
         {
             get
             {
-                string[] dsn = new string[_pairDataSource.Count];
-                for (int i = 0; i < dsn.Length; ++i)
+                string[] names = new string[_pairDataSource.Count];
+                for (int i = 0; i < names.Length; ++i)
                 {
-                    dsn[i] = _pairDataSource.Values.ElementAt(i)._name;
+                    names[i] = _pairDataSource.Values.ElementAt(i)._name;
                 }
 
-                return dsn;
+                return names;
             }
         }
 

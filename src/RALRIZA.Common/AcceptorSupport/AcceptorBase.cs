@@ -115,11 +115,7 @@ namespace RALRIZA.AcceptorSupport
 
         protected override bool Process(object param)
         {
-            bool bresult = true;
-
-            bresult = ProcessNormal(param);
-
-            return bresult;
+            return ProcessNormal(param);
         }
 
         protected bool ProcessNormal(object param)

@@ -43,9 +43,7 @@ namespace RALRIZA.AcceptorSupport
 
         protected override string GuardCheckDefinitionHandler(string input)
         {
-            string result = base.GuardCheckDefinitionHandler(input);
-
-            return result;
+            return base.GuardCheckDefinitionHandler(input);
         }
 
         private string MakeOutWithHeader(string OutText, bool isHtml)

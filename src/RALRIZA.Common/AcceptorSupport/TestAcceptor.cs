@@ -27,7 +27,7 @@ namespace RALRIZA.AcceptorSupport
         {
             Socket socket = (Socket)cln;
 
-            #region logger lllllllllllll
+            #region logger
             LogHelper lh = new LogHelper(this);
             lh.CoIPAddress = socket.RemoteEndPoint.ToString();
             #endregion
@@ -42,8 +42,8 @@ namespace RALRIZA.AcceptorSupport
             socket.ReceiveTimeout = 100;
             SocketError sr = SocketError.SocketError;
             int bytesRec = 0;
-            bool isStopTestReceive = true;
-            while (isStopTestReceive)
+            bool isReceiving = true;
+            while (isReceiving)
             {
                 socket.Blocking = true;
                 bytesRec = socket.Receive(bytes_recieved, 0, bytes_recieved.Length, SocketFlags.None, out sr);
@@ -57,7 +57,7 @@ namespace RALRIZA.AcceptorSupport
                             continue;
                         }
                     }
-                    isStopTestReceive = false;
+                    isReceiving = false;
                     break;
                 }
                 else if (bytesRec <= 0 && sr == SocketError.Success)
@@ -69,7 +69,7 @@ namespace RALRIZA.AcceptorSupport
                 {
                     if (bytes_recieved[i] == '\r' || bytes_recieved[i] == '\n')
                     {
-                        isStopTestReceive = false;
+                        isReceiving = false;
                         break;
                     }
 
